@@ -20,11 +20,10 @@ namespace ELVAZO.NetworkClient.Resources
                     using (RegistryKey subKey = key.OpenSubKey("Installer", false))
                     {
                         string officeVersion = Convert.ToString(subKey.GetValue("OutlookVersion"));
-                        // The install-root key is opened from the 32-bit view, but the returned
-                        // path comes from the Installer key read above.
+                        // The install-root key is opened from the 32-bit view.
                         using (RegistryKey officeInstallerPathKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(REG_OFFICEKEY1 + officeVersion + REG_OFFICEKEY2))
                         {
-                            string path = Convert.ToString(subKey.GetValue("Path"));
+                            string path = Convert.ToString(officeInstallerPathKey.GetValue("Path"));
 
                             return path;
                         }

@@ -9,6 +9,10 @@ namespace ELVAZO.NetworkClient.Model.Enums
         Scheduled,
         Loading,
         Success,
-        Error
+        Error,
+        New = None,
+        LoadedFromServer = Success,
+        Failed = Error,
+        LoadingFailed = Error
     }
 }

@@ -1,0 +1,10 @@
+/*
+ * How the menu window is shown.
+ */
+namespace ELVAZO.NetworkClient.Model.Enums
+{
+    public enum MenuDisplayMode
+    {
+        Normal,
+    }
+}

@@ -1,0 +1,12 @@
+/*
+ * Alignment of a canvas field.
+ */
+namespace ELVAZO.NetworkClient.Model.Enums
+{
+    public enum ScreenCanvasFieldAlignment
+    {
+        Left,
+        Center,
+        Right,
+    }
+}

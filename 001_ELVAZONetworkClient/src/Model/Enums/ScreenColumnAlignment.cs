@@ -1,0 +1,12 @@
+/*
+ * Alignment of a display column.
+ */
+namespace ELVAZO.NetworkClient.Model.Enums
+{
+    public enum ScreenColumnAlignment
+    {
+        Left,
+        Center,
+        Right,
+    }
+}

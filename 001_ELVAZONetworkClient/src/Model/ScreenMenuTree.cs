@@ -1,0 +1,10 @@
+/*
+ * The menu tree element of the menu screen.
+ */
+namespace ELVAZO.NetworkClient.Model
+{
+    public class ScreenMenuTree : ScreenElement
+    {
+        public Menufile Menufile { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+/*
+ * The menu screen; IsRegistered tells that the session was registered and the menu tree loaded.
+ */
+namespace ELVAZO.NetworkClient.Model
+{
+    public class ScreenStructureMenu : ScreenStructure
+    {
+        public bool IsRegistered { get; set; }
+    }
+}
