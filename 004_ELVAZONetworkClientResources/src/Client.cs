@@ -5,7 +5,7 @@ using ELVAZO.NetworkClient.Model;
 namespace ELVAZO.NetworkClient.Resources
 {
   /// <summary>
-  /// Calls the Manager of the running sessions over its named pipe. Without a running Manager
+  /// Calls the Manager of the running sessions over its named pipe. Without a reachable Manager
   /// there are no other sessions: nothing is registered and none is found.
   /// </summary>
   internal static class Client
@@ -19,7 +19,7 @@ namespace ELVAZO.NetworkClient.Resources
       {
         return call(factory.CreateChannel());
       }
-      catch (CommunicationException ex)
+      catch (Exception ex)
       {
         logger.DebugException(ex, "Der Manager ist nicht erreichbar.");
         return fallback;
