@@ -22,14 +22,15 @@ namespace Tests
         public List<ScreenDialogSave> Dialogs = new List<ScreenDialogSave>();
         public List<ScreenStructure> Screens = new List<ScreenStructure>();
         public bool Uninitialized;
+        public SessionData Session;
 
-        public void Init(SessionData sessionData) { }
+        public void Init(SessionData sessionData) { Session = sessionData; }
         public void Uninit() { Uninitialized = true; }
 
         public ScreenAction RequestLoginData(LoginInformation loginInformation, SessionData sessionData)
         {
             if (Passwords.Count == 0) return null;
-            sessionData.ConfigClient = new ConfigClient { ServerAddress = "localhost", Library = "TESTLIB", Port = 8080, PresentationConfig = new ConfigPresentation() };
+            sessionData.ConfigClient = new ConfigClient { ServerAddress = "localhost", Library = "TESTLIB", Port = 8080 };
             sessionData.LoginUserId = "USER";
             sessionData.LoginPassword = Passwords.Dequeue();
             return new EnterAction();
@@ -91,6 +92,26 @@ namespace Tests
         public string Cache { get { return Path.Combine(Root, "ELVAZO", "localhost_TESTLIB_USER"); } }
 
         public string File(string name) { return Path.Combine(Dir, name); }
+
+        /// <summary>A policy line: blanks with the given texts placed at their columns.</summary>
+        public static string Policy(char type, params object[] columnsAndTexts)
+        {
+            char[] line = new string(' ', 128).ToCharArray();
+            line[0] = type;
+            for (int i = 0; i < columnsAndTexts.Length; i += 2)
+            {
+                ((string)columnsAndTexts[i + 1]).CopyTo(0, line, (int)columnsAndTexts[i], ((string)columnsAndTexts[i + 1]).Length);
+            }
+            return new string(line).TrimEnd();
+        }
+
+        /// <summary>Waits for a file that a started process writes.</summary>
+        public static string WaitForFile(string path)
+        {
+            for (int i = 0; i < 100 && !(System.IO.File.Exists(path) && new FileInfo(path).Length > 0); i++) System.Threading.Thread.Sleep(50);
+            System.Threading.Thread.Sleep(50);
+            return System.IO.File.ReadAllText(path).Trim();
+        }
 
         /// <summary>Logs in as USER/secret with the given features, then plays the script lines.</summary>
         public Session Run(string features, params string[] script)

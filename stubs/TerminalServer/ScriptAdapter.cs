@@ -9,6 +9,7 @@
  *   CTS | SHOW | STATUS|text        container size request, screen request, status
  *   INVALIDCHARS|n,n,...            the byte values that are invalid
  *   EXECUTE|command  POLICYFILE|line (sent with PolicyReceived at the next POLICYEND)
+ *   REPLACE|text                    variables replaced for the last screen and its first record
  *   DOWNLOAD|program|variant|target, DATA|c1|c2..., DOWNLOADEND
  *   SHELLLINK|file  BINARY|name|file  DELAYED|name|prompt(0/1)  REQUEST|name|convert(0/1)
  * A screen request answered with LoadBinaryFileAction is served from the script's folder.
@@ -36,6 +37,9 @@ namespace ELVAZO.NetworkClient.Stubs
 
         /// <summary>The streams handed back by BinaryFileRequested, in order.</summary>
         public List<string> RequestedFiles { get; } = new List<string>();
+
+        /// <summary>The results of REPLACE, in order.</summary>
+        public List<string> Replaced { get; } = new List<string>();
 
         public event EventHandler<InvalidCharSetEventArgs> InvalidCharSetEvent;
         public event EventHandler<ContainerSizeRequestedEventArgs> ContainerSizeRequestedEvent;
@@ -74,6 +78,10 @@ namespace ELVAZO.NetworkClient.Stubs
                         }
                         sessionData.ServerFeatures = p.Length > 3 && p[3].Length > 0 ? (ServerFeature)Enum.Parse(typeof(ServerFeature), p[3]) : ServerFeature.None;
                         sessionData.SessionLibrary = sessionData.ConfigClient.Library;
+                        if (sessionData.IsFeatureSupported(ServerFeature.PresentationConfig) && sessionData.ConfigClient.PresentationConfig == null)
+                        {
+                            sessionData.ConfigClient.PresentationConfig = new ConfigPresentation();
+                        }
                         LoggedOn?.Invoke(this, new NetworkClientEventArgs(sessionData));
                         break;
                     case "MENU":
@@ -132,6 +140,12 @@ namespace ELVAZO.NetworkClient.Stubs
                         break;
                     case "POLICYEND":
                         PolicyReceived?.Invoke(this, new NetworkClientEventArgs(sessionData));
+                        break;
+                    case "REPLACE":
+                        ReplaceVarsEventArgs replace = new ReplaceVarsEventArgs(sessionData) { SourceString = p[1], CurrentScreen = screen };
+                        replace.CurrentRecord = screen?.Elements.OfType<ScreenContainer>().FirstOrDefault()?.Records.FirstOrDefault();
+                        ReplaceVars?.Invoke(this, replace);
+                        Replaced.Add(replace.TargetString);
                         break;
                     case "DOWNLOAD":
                         download = new FileDownloadParameter { ProgrammName = p[1], Listenvariante = p[2], Zieldatei = p.Length > 3 ? p[3] : null };
