@@ -15,7 +15,7 @@ namespace Tests
     public class TestView : INetworkClientView
     {
         public Queue<string> Passwords = new Queue<string>();
-        public string DialogFile;
+        public Queue<string> DialogFiles = new Queue<string>();
         public int DialogFilterIndex;
         public MessageAnswer PromptAnswer = MessageAnswer.No;
         public List<string> Errors = new List<string>(), Messages = new List<string>(), Statuses = new List<string>();
@@ -23,6 +23,7 @@ namespace Tests
         public List<ScreenStructure> Screens = new List<ScreenStructure>();
         public bool Uninitialized;
         public SessionData Session;
+        public string Server = "localhost";
 
         public void Init(SessionData sessionData) { Session = sessionData; }
         public void Uninit() { Uninitialized = true; }
@@ -30,7 +31,7 @@ namespace Tests
         public ScreenAction RequestLoginData(LoginInformation loginInformation, SessionData sessionData)
         {
             if (Passwords.Count == 0) return null;
-            sessionData.ConfigClient = new ConfigClient { ServerAddress = "localhost", Library = "TESTLIB", Port = 8080 };
+            sessionData.ConfigClient = new ConfigClient { ServerAddress = Server, Library = "TESTLIB", Port = 8080 };
             sessionData.LoginUserId = "USER";
             sessionData.LoginPassword = Passwords.Dequeue();
             return new EnterAction();
@@ -52,7 +53,7 @@ namespace Tests
         public ScreenAction ShowDialog(SessionData sessionData, ScreenDialog screenDialog)
         {
             Dialogs.Add((ScreenDialogSave)screenDialog);
-            return DialogFile == null ? null : new DialogAction { File = DialogFile, FilterIndex = DialogFilterIndex };
+            return DialogFiles.Count == 0 ? null : new DialogAction { File = DialogFiles.Dequeue(), FilterIndex = DialogFilterIndex };
         }
 
         public void ShowStatus(SessionData sessionData) { Statuses.Add(sessionData.Status.Text); }

@@ -194,7 +194,7 @@ namespace ELVAZO.NetworkClient.Controller
             string str = pgmName + "-" + ((short)startType) + lstFkt + "0";
             if (!string.IsNullOrEmpty(fixIndex))
             {
-                str += fixIndex.PadExactRight(28);
+                str += "-" + fixIndex.PadExactRight(28);
             }
             this.StartProgram(str);
         }
