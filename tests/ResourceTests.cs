@@ -18,7 +18,7 @@ namespace Tests
         [Fact]
         public void ManagerHostStartsAndStopsButMonoHasNoNamedPipeClient()
         {
-            var resources = new ResourceProvider();
+            var resources = new Session().Resources;
             resources.SetupManager();
             try
             {
@@ -48,12 +48,13 @@ namespace Tests
         {
             string ncm = Path.Combine(Session.Root, "kunde.ncm");
             File.WriteAllLines(ncm, new[] { "[PGKUNDE001/KD1]", "KUNDE=4711", "NAME=Meier" });
-            var session = new ResourceProvider().ParseCommandLine(ncm);
+            var resources = new Session().Resources;
+            var session = resources.ParseCommandLine(ncm);
             Assert.Equal("PGKUNDE001", session.LoginProgram);
             Assert.Equal("3", session.LoginFkt);
             Assert.Equal("4711", session.LoginNcm.FieldData["KUNDE"]);
             File.WriteAllLines(ncm, new[] { "KUNDE=4711" });
-            Assert.Throws<ELVAZO.NetworkClient.Exceptions.ParseCommandLineException>(() => new ResourceProvider().ParseCommandLine(ncm));
+            Assert.Throws<ELVAZO.NetworkClient.Exceptions.ParseCommandLineException>(() => resources.ParseCommandLine(ncm));
         }
 
         [Fact]

@@ -9,6 +9,9 @@ using ELVAZO.NetworkClient.Model.Enums;
 using ELVAZO.NetworkClient.Resources;
 using ELVAZO.NetworkClient.Stubs;
 
+// TEMP, APPDATA and the registry are the process's own: the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>The view of the tests: answers from its settings, records what it was shown.</summary>
