@@ -5,7 +5,7 @@
  * --parm starts the command line's program through StartProgramParm (Aendern, list function 1).
  * The view reads its answers from stdin, one a line: the login "user password", the file of a
  * save dialog, "j" or "n" for a prompt; an empty line or the end of the input cancels. The
- * server's web resources (the menu file) are served from the script's folder on localhost, and
+ * server's web resources (the menu file, GetFile?file=name) are served from the script's folder on localhost, and
  * TEMP and APPDATA point at a new temp folder.
  */
 using System;
@@ -79,7 +79,7 @@ namespace ELVAZO.NetworkClient.Example
                 while (listener.IsListening)
                 {
                     HttpListenerContext context = listener.GetContext();
-                    string file = Path.Combine(folder, context.Request.Url.AbsolutePath.TrimStart('/'));
+                    string file = Path.Combine(folder, context.Request.Url.AbsolutePath == "/GetFile" ? context.Request.QueryString["file"] : context.Request.Url.AbsolutePath.TrimStart('/'));
                     context.Response.StatusCode = File.Exists(file) ? 200 : 404;
                     if (File.Exists(file))
                     {
@@ -158,7 +158,10 @@ namespace ELVAZO.NetworkClient.Example
                 }
                 else if (element is ScreenImage)
                 {
-                    Console.WriteLine("  Bild {0}: {1}", ((ScreenImage)element).Name, ((ScreenImage)element).Image.Status);
+                    // An image from the server's Httpd loads in the background: its status is shown as it changes.
+                    ScreenImage image = (ScreenImage)element;
+                    image.Image.StateChangedEvent += (o, a) => Console.WriteLine("  Bild {0}: {1}", image.Name, image.Image.Status);
+                    Console.WriteLine("  Bild {0}: {1}", image.Name, image.Image.Status);
                 }
                 else if (element is ScreenMenuTree)
                 {

@@ -58,6 +58,16 @@ namespace Tests
         }
 
         [Fact]
+        public void Elvazo400FileOnCommandLineStartsItsFirstLine()
+        {
+            string file = Path.Combine(Session.Root, "start.elvazo400");
+            File.WriteAllLines(file, new[] { "PGKUNDE001-300" });
+            var session = new Session().Resources.ParseCommandLine("\"" + file + "\"");
+            Assert.Equal("PGKUNDE001", session.LoginProgram);
+            Assert.Equal("3", session.LoginFkt);
+        }
+
+        [Fact]
         public void OfficePathWithoutOfficeIsEmpty()
         {
             var s = new Session();

@@ -147,7 +147,7 @@ namespace ELVAZO.NetworkClient.Resources
         // ELVAZO400 Datei gegeben?
         if (commandLine.IndexOf(".elvazo400") > 0)
         {
-          string sElvazoFile = commandLine.Substring(0, commandLine.IndexOf(".elvazo400") + 8).Trim().Replace("\"", "");
+          string sElvazoFile = commandLine.Substring(0, commandLine.IndexOf(".elvazo400") + 10).Trim().Replace("\"", "");
           logger.DebugFormat(".elvazo400 Datei gefunden: {0}", sElvazoFile);
           string[] lines = System.IO.File.ReadAllLines(sElvazoFile);
           logger.DebugFormat(".elvazo400 Program: {0}", lines[0]);

@@ -3,6 +3,7 @@
  * file and raises the adapter events with the SessionData built from it. One command a line
  * (fields separated by '|'), '#' starts a comment:
  *   LOGIN|user|password|features    fails with LoginFailedException for another password
+ *   FEATURES|features               the features the server reports from here on
  *   MENU                            menu screen, then a screen request
  *   SCREEN|program|mask             a new mask screen; FIELD|name|data, COLUMNS|t1|t2,
  *   RECORD|key|c1|c2, IMAGE|name|size|ifs(0/1), POLICY|line add to it
@@ -83,6 +84,9 @@ namespace ELVAZO.NetworkClient.Stubs
                             sessionData.ConfigClient.PresentationConfig = new ConfigPresentation();
                         }
                         LoggedOn?.Invoke(this, new NetworkClientEventArgs(sessionData));
+                        break;
+                    case "FEATURES":
+                        sessionData.ServerFeatures = (ServerFeature)Enum.Parse(typeof(ServerFeature), p[1]);
                         break;
                     case "MENU":
                         sessionData.Screens.Add(new ScreenStructureMenu { ProgramName = sessionData.LoginProgram, MaskName = "MENU" });
