@@ -76,6 +76,34 @@ namespace Tests
         }
 
         [Fact]
+        public void PasswordOnTheCommandLineLogsOnToTheConfiguredServerAndRecordsIt()
+        {
+            const string key = @"Software\VB and VBA Program Settings\ELVAZOClient\Server\TEST";
+            using (var server = Registry.CurrentUser.CreateSubKey(key))
+            {
+                server.SetValue("Address", "localhost");
+                server.SetValue("Library", "TESTLIB");
+                server.SetValue("Port", "8080");
+            }
+            try
+            {
+                var s = new Session();
+                File.WriteAllLines(s.File("x.script"), new[] { "LOGIN|USER|secret|PresentationConfig", "SCREEN|PGTEST0001|MASK1", "SHOW" });
+                s.Controller.Adapter = new ELVAZO.NetworkClient.Stubs.ScriptAdapter(s.File("x.script"));
+                s.Controller.StartProgram("PGTEST0001-300 /P=USER-secret-TEST");
+                Assert.Single(s.View.Screens);
+                Assert.False(s.View.Session.LoginManual);
+                var saved = s.Resources.AssembleLoginInformation().Configurations.Single(x => x.Name == "TEST");
+                Assert.Equal("USER", saved.LastUserId);
+                Assert.Equal("TESTLIB", saved.Library);
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(key);
+            }
+        }
+
+        [Fact]
         public void ScreenPolicyAppliesInfoColourFieldColumnAndExternalAppLines()
         {
             var s = new Session().Run("PresentationConfig",

@@ -255,10 +255,10 @@ namespace ELVAZO.NetworkClient.Controller
 
             if (isLoginCompleted && sessionData.ConfigClient != null)
             {
+                loginInformation.LastUsedConfiguration = sessionData.ConfigClient;
                 if (sessionData.LoginManual)
                 {
                     // Hier wurden die Daten vom Benutzer eingegeben
-                    loginInformation.LastUsedConfiguration = sessionData.ConfigClient;
                     loginInformation.LastUsedConfiguration.LastUserId = sessionData.LoginUserId;
                     ResourceProvider.SaveLoginInformation(loginInformation);
                 }
