@@ -293,8 +293,10 @@ namespace ELVAZO.NetworkClient.Model
                 if (recognitionBitmap == null && RecognitionColor != null)
                 {
                     recognitionBitmap = new Bitmap(16, 16);
-                    var g = Graphics.FromImage(recognitionBitmap);
-                    g.Clear(RecognitionColor.Value);
+                    using (var g = Graphics.FromImage(recognitionBitmap))
+                    {
+                        g.Clear(RecognitionColor.Value);
+                    }
                 }
                 return recognitionBitmap;
             }
@@ -309,11 +311,14 @@ namespace ELVAZO.NetworkClient.Model
                 {
                     using (var bitmap = new Bitmap(16, 16))
                     {
-                        var g = Graphics.FromImage(bitmap);
-                        // Only a 10x10 square at (6,6), covering pixels 6 to 15, is painted, so
-                        // the colour sits in the lower-right corner and the rest of the new bitmap
-                        // stays transparent.
-                        g.FillRectangle(new SolidBrush(RecognitionColor.Value), new Rectangle(6, 6, 10, 10));
+                        using (var g = Graphics.FromImage(bitmap))
+                        using (var brush = new SolidBrush(RecognitionColor.Value))
+                        {
+                            // Only a 10x10 square at (6,6), covering pixels 6 to 15, is painted, so
+                            // the colour sits in the lower-right corner and the rest of the new bitmap
+                            // stays transparent.
+                            g.FillRectangle(brush, new Rectangle(6, 6, 10, 10));
+                        }
                         // The icon is built from an icon handle taken before the using block
                         // disposes the bitmap; the icon is cached, not the bitmap.
                         recognitionIcon = Icon.FromHandle(bitmap.GetHicon());

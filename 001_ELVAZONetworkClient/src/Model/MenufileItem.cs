@@ -46,7 +46,7 @@ namespace ELVAZO.NetworkClient.Model
 		}
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return Tuple.Create(Program, ProgramMode, Ubidx).GetHashCode();
 		}
 		#endregion
 	}

@@ -189,7 +189,8 @@ namespace ELVAZO.NetworkClient.Model
 		/// <summary>
 		/// A normal position gives the letter 'A' + Column followed by Row + 1, so Column 2, Row 4
 		/// becomes "C5". Parse subtracts 'A' to reverse the letter. The four attachment kinds give
-		/// their sign followed by the reference field.
+		/// their sign followed by the reference field; a window-anchored position gives a bare '%'
+		/// (right edge) or '#' (bottom edge).
 		/// </summary>
 		private static string GetFormattedPosition(Position position)
 		{
@@ -207,6 +208,9 @@ namespace ELVAZO.NetworkClient.Model
 					break;
 				case Enums.FieldAttachmentBehaviour.UntenOhneTextwechselUeberschrift:
 					firstLetter = '#';
+					break;
+				case Enums.FieldAttachmentBehaviour.WindowSized:
+					firstLetter = position.ScreenAnchor == Enums.ScreenAnchor.Right ? '%' : '#';
 					break;
 				default:
 					firstLetter = (char)(position.Column + 'A');
