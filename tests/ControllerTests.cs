@@ -118,7 +118,7 @@ namespace Tests
                 "POLICY|" + Session.Policy('B', 2, "000003", 9, "123456"),
                 "POLICY|" + Session.Policy('E', 2, "Karte", 33, "maps %fldPLZ% %mnemonic=S-F5%"),
                 "POLICY|" + Session.Policy('E', 2, "Hilfe", 33, "help %top%"),
-                "SHOW");
+                "CTS", "SHOW");
             var screen = s.View.Screens.Single();
             var kunde = Field(screen, "KUNDE");
             Assert.Equal("Kundennummer" + Environment.NewLine + "eingeben", kunde.InfoBox);
@@ -163,7 +163,7 @@ namespace Tests
         public void PolicyReceivedIsWrittenToThePolicyFile()
         {
             var s = new Session().Run("PresentationConfig", "POLICYFILE|W PGTEST0001 MASK1", "POLICYFILE|I KUNDE      Hilfe", "POLICYEND");
-            Assert.Equal(new[] { "W PGTEST0001 MASK1", "I KUNDE      Hilfe", "" }, s.Resources.ReadPolicy(s.View.Session));
+            Assert.Equal(new[] { "W PGTEST0001 MASK1", "I KUNDE      Hilfe" }, s.Resources.ReadPolicy(s.View.Session));
         }
 
         [Fact]

@@ -788,6 +788,7 @@ namespace ELVAZO.NetworkClient.Controller
                     e.SessionData.Message = null;
                 }
             }
+            System.IO.File.Delete(this.fileDownloadName);
         }
 
         void Adapter_CreateShellLink(object sender, CreateShellLinkEventArgs e)
@@ -976,6 +977,7 @@ namespace ELVAZO.NetworkClient.Controller
             {
                 if (!screenStructure.PolicyApplied)
                 {
+                    screenStructure.PolicyApplied = true;
                     screenStructure.HasPolicy = true;
                     for (i = 0; i < screenStructure.Policy.Count; i++)
                     {
@@ -1054,13 +1056,13 @@ namespace ELVAZO.NetworkClient.Controller
                     }
                     else
                     {
-                        logger.DebugFormat("Das in Policy definierte Feld wurde nicht gefunden. {1}", rec);
+                        logger.DebugFormat("Das in Policy definierte Feld wurde nicht gefunden. {0}", rec);
                     }
                     break;
 
                 case 'K': // Kalenderfelder
                     // Wird nicht unterstützt
-                    logger.DebugFormat("Die Policy für Kalenderdefinitionen wird nicht unterstützt. {1}", rec);
+                    logger.DebugFormat("Die Policy für Kalenderdefinitionen wird nicht unterstützt. {0}", rec);
                     break;
 
                 case 'C': // Farbkonfigurationen
@@ -1086,7 +1088,7 @@ namespace ELVAZO.NetworkClient.Controller
                     }
                     else
                     {
-                        logger.DebugFormat("Das in Policy definierte Feld wurde nicht gefunden. {1}", rec);
+                        logger.DebugFormat("Das in Policy definierte Feld wurde nicht gefunden. {0}", rec);
                     }
                     break;
 
@@ -1164,7 +1166,7 @@ namespace ELVAZO.NetworkClient.Controller
                     }
                     else
                     {
-                        logger.DebugFormat("Das in Policy definierte Feld wurde nicht gefunden: {1}", rec);
+                        logger.DebugFormat("Das in Policy definierte Feld wurde nicht gefunden: {0}", rec);
                     }
                     break;
 
@@ -1208,12 +1210,12 @@ namespace ELVAZO.NetworkClient.Controller
                         }
                         else
                         {
-                            logger.DebugFormat("Die in Policy definierte Spalte {0} wurde nicht gefunden. {1}", rec);
+                            logger.DebugFormat("Die in Policy definierte Spalte {0} wurde nicht gefunden. {1}", columnNo, rec);
                         }
                     }
                     else
                     {
-                        logger.DebugFormat("Diese Bildschirm enthält keinen Container. {1}", rec);
+                        logger.DebugFormat("Diese Bildschirm enthält keinen Container. {0}", rec);
                     }
                     break;
 
@@ -1251,13 +1253,13 @@ namespace ELVAZO.NetworkClient.Controller
                         }
                         else
                         {
-                            logger.DebugFormat("Diese Bildschirm enthält keinen Container. {1}", rec);
+                            logger.DebugFormat("Diese Bildschirm enthält keinen Container. {0}", rec);
                         }
                     }
                     break;
 
                 case 'S': // Spaltenumsortierung
-                    logger.DebugFormat("Die Policy für Spaltenumsortierungen wird nicht mehr unterstützt. {1}", rec);
+                    logger.DebugFormat("Die Policy für Spaltenumsortierungen wird nicht mehr unterstützt. {0}", rec);
                     break;
 
                 case 'D': // Funktionsinformationsdefinition
