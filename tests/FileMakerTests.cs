@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Xml;
 using ClosedXML.Excel;
 using ELVAZO.NetworkClient.FileMaker;
 using Xunit;
@@ -9,10 +10,10 @@ namespace Tests
 {
     public class FileMakerTests
     {
-        private static string Convert(string fileType)
+        private static string Convert(string fileType, params string[] lines)
         {
             string source = Path.GetTempFileName(), target = Path.GetTempFileName() + "." + fileType;
-            File.WriteAllLines(source, new[] { "Nr\tName", "1\tMüller; Söhne", "22\tMeier" }, Encoding.Default);
+            File.WriteAllLines(source, lines.Length > 0 ? lines : new[] { "Nr\tName", "1\tMüller; Söhne", "22\tMeier" }, Encoding.Default);
             using (var targetFile = TargetFileFactory.GetInstance(fileType))
             {
                 targetFile.Init(target, "PGLISTE001", "@A");
@@ -40,6 +41,10 @@ namespace Tests
             Assert.Contains("<TITLE02>Name</TITLE02>", xml);
             Assert.Contains("<COLUMN02>Meier</COLUMN02>", xml);
             Assert.EndsWith("</PGAAGC0110>" + Environment.NewLine, xml);
+            var document = new XmlDocument();
+            document.Load(Convert("xml", "Nr\tPreis & Rabatt", "1\t„5 €“"));
+            Assert.Equal("Preis & Rabatt", document.SelectSingleNode("//TITLE02").InnerText);
+            Assert.Equal("„5 €“", document.SelectSingleNode("//COLUMN02").InnerText);
         }
 
         [Fact]

@@ -22,7 +22,7 @@ namespace ELVAZO.NetworkClient.FileMaker.TargetFileTypes
             string fieldname;
             // The document type declaration has to come before the root element, so it is written
             // in full before any content.
-            _writer.WriteLine(@"<?xml version=""1.0"" encoding=""ISO-8859-1""?>");
+            _writer.WriteLine(@"<?xml version=""1.0"" encoding=""windows-1252""?>");
             _writer.WriteLine("<!DOCTYPE " + CInpgm + " [");
             _writer.WriteLine("<!ELEMENT " + CInpgm + " (LAYOUT, HEADER, RECORD*)>");
             _writer.WriteLine("<!ELEMENT LAYOUT (#PCDATA)>");
@@ -68,7 +68,7 @@ namespace ELVAZO.NetworkClient.FileMaker.TargetFileTypes
 
             for (int i = 0; i < lstColumnNames.Count; i++)
             {
-                _writer.WriteLine("<TITLE" + (i + 1).ToString().PadLeft(2, '0') + ">" + lstColumnNames[i].Title +
+                _writer.WriteLine("<TITLE" + (i + 1).ToString().PadLeft(2, '0') + ">" + ReplaceCharacters(lstColumnNames[i].Title) +
                                   "</TITLE" + (i + 1).ToString().PadLeft(2, '0') + ">");
             }
             _writer.WriteLine("</HEADER>");
