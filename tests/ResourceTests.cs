@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using ELVAZO.NetworkClient.Model;
 using ELVAZO.NetworkClient.Resources;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Tests
@@ -68,11 +69,38 @@ namespace Tests
         }
 
         [Fact]
-        public void OfficePathWithoutOfficeIsEmpty()
+        public void MenuItemShellLinkStartsItsProgram()
+        {
+            var s = new Session().Run("PresentationConfig");
+            var item = new MenufileItem { Program = "PGKUNDE001", ProgramMode = "300", Ubidx = "", Beschreibung = "Kunden" };
+            string link = ResourceProvider.CreateShellLinkFromMenufileItemInTemp(s.View.Session, item);
+            string target = Directory.GetFiles(s.Cache, "PGKUNDE001-300-*").Single();
+            Assert.Contains(target, System.Text.Encoding.Default.GetString(File.ReadAllBytes(link)));
+            var session = s.Resources.ParseCommandLine("\"" + target + "\"");
+            Assert.Equal("PGKUNDE001", session.LoginProgram);
+            Assert.Equal("3", session.LoginFkt);
+        }
+
+        [Fact]
+        public void OfficePathIsTheInstallRootOfTheInstalledVersion()
         {
             var s = new Session();
             s.Run("PresentationConfig", "EXECUTE|%OFFICEPATH%sh -c \"echo office > " + s.File("office.txt") + "\"");
             Assert.Equal("office", Session.WaitForFile(s.File("office.txt")));
+            using (var installer = Registry.CurrentUser.CreateSubKey(@"Software\VB and VBA Program Settings\ELVAZOClient\Installer")) installer.SetValue("OutlookVersion", "16.0");
+            using (var root = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Office\16.0\Common\InstallRoot")) root.SetValue("Path", s.Dir + "/");
+            File.Copy("/bin/sh", s.File("officesh"));
+            s.Run("PresentationConfig", "EXECUTE|%OFFICEPATH%officesh -c \"echo office > " + s.File("office2.txt") + "\"");
+            Assert.Equal("office", Session.WaitForFile(s.File("office2.txt")));
+        }
+
+        [Fact]
+        public void OfficeVersionFoundInBothBranchesGetsAnEntryForEach()
+        {
+            using (var word = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Office\16.0\Word\InstallRoot")) word.SetValue("Path", "/office64/");
+            using (var word = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Wow6432Node\Microsoft\Office\16.0\Word\InstallRoot")) word.SetValue("Path", "/office32/");
+            var versions = OfficeVersion.GetOfficeVersionInformation();
+            Assert.Equal(new[] { "/office64/", "/office32/" }, versions.Select(x => x.InstalledApplications.Single().Path));
         }
     }
 }

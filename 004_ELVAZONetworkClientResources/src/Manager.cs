@@ -10,8 +10,9 @@ using ELVAZO.NetworkClient.Model;
 namespace ELVAZO.NetworkClient.Resources
 {
     /// <summary>
-    /// One shared Manager instance holds the session list for all callers, and single concurrency
-    /// serialises calls so the list needs no locking of its own.
+    /// One shared Manager instance holds the session list for all callers. Single concurrency
+    /// serialises the service calls, but a tracked process's Exited event comes on a pool thread,
+    /// so every access to the list locks it.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single)]
     public class Manager : IManager
@@ -47,53 +48,56 @@ namespace ELVAZO.NetworkClient.Resources
         public bool RegisterInstance(SessionInfo sessionInfo)
         {
             logger.Debug("Eine Registieranforderung wurde empfangen...");
-            SessionInfo instance = null;
-
-            if (sessionInfo.Hidden)
+            lock (instances)
             {
-                // Hidden sessions are told apart by process ID only, so a second hidden request
-                // from the same process counts as success.
-                instance = instances.FirstOrDefault(x => x.ProcessId == sessionInfo.ProcessId && x.Hidden);
-                if (instance != null)
+                SessionInfo instance = null;
+
+                if (sessionInfo.Hidden)
                 {
-                    logger.Debug("Es existiert bereits eine versteckte Session mit dieser ID...");
+                    // Hidden sessions are told apart by process ID only, so a second hidden request
+                    // from the same process counts as success.
+                    instance = instances.FirstOrDefault(x => x.ProcessId == sessionInfo.ProcessId && x.Hidden);
+                    if (instance != null)
+                    {
+                        logger.Debug("Es existiert bereits eine versteckte Session mit dieser ID...");
+                        return true;
+                    }
+                }
+                else
+                {
+                    // Visible sessions are matched by connection and login, so two processes with the
+                    // same configuration cannot both register.
+                    instance = instances.FirstOrDefault(x => x.ConfigClient.ServerAddress == sessionInfo.ConfigClient.ServerAddress
+                                                        && x.ConfigClient.Library == sessionInfo.ConfigClient.Library
+                                                        && x.ConfigClient.Port == sessionInfo.ConfigClient.Port
+                                                        && x.ConfigClient.UseSsl == sessionInfo.ConfigClient.UseSsl
+                                                        && x.LoginUserId == sessionInfo.LoginUserId
+                                                        && x.LoginPassword == sessionInfo.LoginPassword
+                                                        && !x.Hidden);
+                }
+
+                if (instance == null)
+                {
+                    logger.ClientFormat("Eine neue Session mit PID {0} wurde registiert ...", sessionInfo.ProcessId);
+                    // The presentation configuration is cleared before the session is kept in the
+                    // list.
+                    sessionInfo.ConfigClient.PresentationConfig = null;
+                    // GetProcessById throws if the PID has already exited, and that exception reaches
+                    // the caller.
+                    sessionInfo.SetProcess(Process.GetProcessById(sessionInfo.ProcessId));
+                    // Exited is only raised when EnableRaisingEvents is set, so a client that dies
+                    // without unregistering is still removed.
+                    sessionInfo.Process.EnableRaisingEvents = true;
+                    sessionInfo.Process.Exited += new EventHandler(Process_Exited);
+                    instances.Add(sessionInfo);
                     return true;
                 }
-            }
-            else
-            {
-                // Visible sessions are matched by connection and login, so two processes with the
-                // same configuration cannot both register.
-                instance = instances.FirstOrDefault(x => x.ConfigClient.ServerAddress == sessionInfo.ConfigClient.ServerAddress
-                                                    && x.ConfigClient.Library == sessionInfo.ConfigClient.Library
-                                                    && x.ConfigClient.Port == sessionInfo.ConfigClient.Port
-                                                    && x.ConfigClient.UseSsl == sessionInfo.ConfigClient.UseSsl
-                                                    && x.LoginUserId == sessionInfo.LoginUserId
-                                                    && x.LoginPassword == sessionInfo.LoginPassword
-                                                    && !x.Hidden);
-            }
-
-            if (instance == null)
-            {
-                logger.ClientFormat("Eine neue Session mit PID {0} wurde registiert ...", sessionInfo.ProcessId);
-                // The presentation configuration is cleared before the session is kept in the
-                // list.
-                sessionInfo.ConfigClient.PresentationConfig = null;
-                // GetProcessById throws if the PID has already exited, and that exception reaches
-                // the caller.
-                sessionInfo.SetProcess(Process.GetProcessById(sessionInfo.ProcessId));
-                // Exited is only raised when EnableRaisingEvents is set, so a client that dies
-                // without unregistering is still removed.
-                sessionInfo.Process.EnableRaisingEvents = true;
-                sessionInfo.Process.Exited += new EventHandler(Process_Exited);
-                instances.Add(sessionInfo);
-                return true;
-            }
-            else
-            {
-                logger.ClientFormat("Es existiert bereits eine sichtbare Session mit dieser Konfiguration...");
-                logger.ClientFormat("Es existiert bereits eine Session mit dieser ID...");
-                return false;
+                else
+                {
+                    logger.ClientFormat("Es existiert bereits eine sichtbare Session mit dieser Konfiguration...");
+                    logger.ClientFormat("Es existiert bereits eine Session mit dieser ID...");
+                    return false;
+                }
             }
         }
 
@@ -103,23 +107,29 @@ namespace ELVAZO.NetworkClient.Resources
         /// </summary>
         private void Process_Exited(object sender, EventArgs e)
         {
-            SessionInfo instance = instances.FirstOrDefault(x => x.Process == (Process)sender);
-            if (instance != null)
+            lock (instances)
             {
-                logger.ClientFormat("Die Session mit PID {0} hat sich nicht ordentlich abgemeldet...", instance.ProcessId);
-                RemoveInstance(instance);
+                SessionInfo instance = instances.FirstOrDefault(x => x.Process == (Process)sender);
+                if (instance != null)
+                {
+                    logger.ClientFormat("Die Session mit PID {0} hat sich nicht ordentlich abgemeldet...", instance.ProcessId);
+                    RemoveInstance(instance);
+                }
             }
         }
 
         public void RemoveInstance(SessionInfo sessionInfo)
         {
-            instances.Remove(sessionInfo);
-            logger.ClientFormat("Die Session mit PID {0} ist beendet...", sessionInfo.ProcessId);
-            // Removing the last session ends the manager application.
-            if (instances.Count == 0)
+            lock (instances)
             {
-                logger.ClientFormat("Es sind keine Sessions mehr vorhanden, der Manager wird beendet...");
-                Application.Exit();
+                instances.Remove(sessionInfo);
+                logger.ClientFormat("Die Session mit PID {0} ist beendet...", sessionInfo.ProcessId);
+                // Removing the last session ends the manager application.
+                if (instances.Count == 0)
+                {
+                    logger.ClientFormat("Es sind keine Sessions mehr vorhanden, der Manager wird beendet...");
+                    Application.Exit();
+                }
             }
         }
 
@@ -129,12 +139,18 @@ namespace ELVAZO.NetworkClient.Resources
 
             // Hidden sessions are left out of this list but can still be found by
             // GetInstanceByPid.
-            return instances.Where(x => !x.Hidden).ToArray();
+            lock (instances)
+            {
+                return instances.Where(x => !x.Hidden).ToArray();
+            }
         }
 
         public SessionInfo GetInstanceByPid(int pid)
         {
-            return instances.FirstOrDefault(x => x.ProcessId == pid);
+            lock (instances)
+            {
+                return instances.FirstOrDefault(x => x.ProcessId == pid);
+            }
         }
     }
 }

@@ -34,6 +34,7 @@ namespace ELVAZO.NetworkClient.Resources
                 for (int version = 0; version < 2; version++)
                 {
                     string officeKeyName = "";
+                    lastKeyName = "";
 
                     bitVersion = (OfficeBitVersion)version;
                     if (bitVersion == OfficeBitVersion.BitVersion64)
@@ -60,9 +61,8 @@ namespace ELVAZO.NetworkClient.Resources
                                     foreach (string subKeyName in officeKey.GetSubKeyNames())
                                     {
                                         // Starts a new version entry each time the subkey name
-                                        // changes; lastKeyName carries across both passes, so a
-                                        // version equal to the previous pass's last name adds its
-                                        // applications to no entry.
+                                        // changes; lastKeyName starts empty in each pass, so a
+                                        // version found in both branches gets an entry for each.
                                         if (subKeyName != lastKeyName)
                                         {
                                             // Versions with no application that has an InstallRoot
@@ -211,6 +211,7 @@ namespace ELVAZO.NetworkClient.Resources
                                             info.DisplayVersion = subKey.GetValue("DisplayVersion") as string;
                                             cachedOfficeSuiteInfo.Add(info);
                                         }
+                                        subKey.Close();
                                     }
                                 }
                             }

@@ -324,6 +324,10 @@ namespace ELVAZO.NetworkClient.Resources
       
       logger.Client("Die Menudatei ist nicht mehr aktuell und wird geladen...");
       LoadWebResourceSync(sessionData, resMenufile);
+      if (resMenufile.Exception != null)
+      {
+        throw new Exception(string.Format("Die Menudatei {0} konnte nicht geladen werden.", resMenufile.Source), resMenufile.Exception);
+      }
       streamMenufile = new MemoryStream(resMenufile.Data);
 
       // Die Menudatei parsen.
@@ -989,7 +993,7 @@ namespace ELVAZO.NetworkClient.Resources
         using (System.IO.StreamReader streamReader = new System.IO.StreamReader(policyFile))
         {
           string policy = streamReader.ReadToEnd();
-          return policy.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+          return policy.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
         }
       }
       else
@@ -1141,7 +1145,7 @@ namespace ELVAZO.NetworkClient.Resources
       string sTempDir = GetSessionTempDir(session);
       string paramString = item.Program + "-" + item.ProgramMode + "-" + item.Ubidx;
       string checkFileName = GetPathInDirectory(sTempDir, Path.Combine(sTempDir, paramString));
-      string reranFileName = checkFileName + ".elvazoPgm";
+      string reranFileName = checkFileName + ".diaspgm";
 
       // Ungültige Zeichen aus der Beschreibung entfernen
       string safeName = item.Beschreibung;
