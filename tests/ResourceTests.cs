@@ -100,7 +100,7 @@ namespace Tests
             using (var word = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Office\16.0\Word\InstallRoot")) word.SetValue("Path", "/office64/");
             using (var word = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Wow6432Node\Microsoft\Office\16.0\Word\InstallRoot")) word.SetValue("Path", "/office32/");
             var versions = OfficeVersion.GetOfficeVersionInformation();
-            Assert.Equal(new[] { "/office64/", "/office32/" }, versions.Select(x => x.InstalledApplications.Single(a => a.ProgramName == "Word").Path));
+            Assert.Equal(new[] { "/office64/", "/office32/" }, versions.SelectMany(x => x.InstalledApplications).Where(a => a.ProgramName.ToLowerInvariant() == "word").Select(a => a.Path));
         }
     }
 }
