@@ -366,7 +366,7 @@ namespace ELVAZO.NetworkClient.Controller
                             View.ShowStatus(e.SessionData);
                             e.SessionData.Status = null;
 
-                            Model.Actions.LoadBinaryFileAction action = new LoadBinaryFileAction();
+                            LoadBinaryFileAction action = new LoadBinaryFileAction();
                             action.FileName = e.SessionData.DelayedDownload;
                             e.Action = action;
                             return;
@@ -399,7 +399,7 @@ namespace ELVAZO.NetworkClient.Controller
                                         if (image.Image.Status == AsyncResourceStatus.New)
                                         {
                                             // Hier wird das Bild nicht verfügbar sein, wir können es aber anfordern. Lass nicht anfordern wenn der Image status = "Load" ist.
-                                            Model.Actions.LoadBinaryFileAction action = new LoadBinaryFileAction();
+                                            LoadBinaryFileAction action = new LoadBinaryFileAction();
                                             action.FileName = image.Name;
                                             e.Action = action;
                                             return;
@@ -738,7 +738,7 @@ namespace ELVAZO.NetworkClient.Controller
             if (!string.IsNullOrEmpty(fileType))
             {
                 e.SessionData.Status = new ScreenStatus();
-                e.SessionData.Status.Text = string.Format("Die Zieldatei wird erstellt...");
+                e.SessionData.Status.Text = "Die Zieldatei wird erstellt...";
                 View.ShowStatus(e.SessionData);
                 e.SessionData.Status = null;
 
@@ -781,7 +781,7 @@ namespace ELVAZO.NetworkClient.Controller
                 {
                     logger.DebugException(ex, "Fehler im File Maker.");
                     e.SessionData.Message = new ScreenMessage();
-                    e.SessionData.Message.Text = string.Format("Die Datei konnte nicht exportiert werden.");
+                    e.SessionData.Message.Text = "Die Datei konnte nicht exportiert werden.";
                     e.SessionData.Message.MessageType = MessageType.Warning;
                     e.SessionData.Message.Buttons = MessageButtons.Ok;
                     View.RequestScreen(e.SessionData);

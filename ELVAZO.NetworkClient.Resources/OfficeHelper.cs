@@ -23,9 +23,7 @@ namespace ELVAZO.NetworkClient.Resources
                         // The install-root key is opened from the 32-bit view.
                         using (RegistryKey officeInstallerPathKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(REG_OFFICEKEY1 + officeVersion + REG_OFFICEKEY2))
                         {
-                            string path = Convert.ToString(officeInstallerPathKey.GetValue("Path"));
-
-                            return path;
+                            return Convert.ToString(officeInstallerPathKey.GetValue("Path"));
                         }
                     }
                 }

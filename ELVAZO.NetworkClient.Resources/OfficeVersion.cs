@@ -152,8 +152,7 @@ namespace ELVAZO.NetworkClient.Resources
                             {
                                 if (subKey != null)
                                 {
-                                    string version = subKey.GetValue("").ToString();
-                                    return version;
+                                    return subKey.GetValue("").ToString();
                                 }
                             }
                         }
@@ -264,8 +263,7 @@ namespace ELVAZO.NetworkClient.Resources
 
             if (officeSuite != null)
             {
-                OfficeVersionInformation officeInstallation = officeInstallations.FirstOrDefault(x => x.Version == officeSuite.Version);
-                return officeInstallation;
+                return officeInstallations.FirstOrDefault(x => x.Version == officeSuite.Version);
             }
 
             return null;

@@ -317,7 +317,7 @@ namespace ELVAZO.NetworkClient.Resources
       resMenufile.Name = "menufile.dat";
       resMenufile.TempDir = GetSessionTempDir(sessionData);
       resMenufile.Source = "http://" + sessionData.ConfigClient.ServerAddress + "/menufile";
-      if (sessionData.SessionVersionElvazo >= new decimal(41, 0, 0, false, 1)) // MIN-VERSION ELVAZO 4.10
+      if (sessionData.SessionVersionElvazo >= 4.1m) // MIN-VERSION ELVAZO 4.10
       {
         resMenufile.Source += string.Format("?lib={0}&usr={1}", sessionData.SessionLibrary, sessionData.LoginUserId);
       }
@@ -425,7 +425,7 @@ namespace ELVAZO.NetworkClient.Resources
         menufile.Entries.Insert(0, recent);
 
         // Favoriten
-        if (sessionData.SessionVersionElvazo >= new decimal(41, 0, 0, false, 1)) // MIN-VERSION ELVAZO 4.10
+        if (sessionData.SessionVersionElvazo >= 4.1m) // MIN-VERSION ELVAZO 4.10
         {
           MenufileGroupFavoriten favoriten = new MenufileGroupFavoriten();
           foreach (MenufileItem mfi in sessionData.ConfigClient.PresentationConfig.MenuFavorites)

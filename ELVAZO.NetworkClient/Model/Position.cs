@@ -320,7 +320,7 @@ namespace ELVAZO.NetworkClient.Model
 					// not caught here.
 					if (result.FieldAttachmentBehaviour == Enums.FieldAttachmentBehaviour.Normal)
 					{
-						result.Column = (int)position[0] - 'A';
+						result.Column = position[0] - 'A';
 						result.Row = Convert.ToInt32(position.Substring(1), NumberFormatInfo.InvariantInfo) - 1;
 					}
 					else
