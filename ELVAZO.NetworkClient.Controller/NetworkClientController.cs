@@ -191,12 +191,12 @@ namespace ELVAZO.NetworkClient.Controller
 
         public void StartProgramParm(string pgmName, ProgramStartType startType, byte lstFkt, string fixIndex)
         {
-            string str = pgmName + "-" + ((short)startType) + lstFkt + "0";
+            string commandLine = pgmName + "-" + ((short)startType) + lstFkt + "0";
             if (!string.IsNullOrEmpty(fixIndex))
             {
-                str += "-" + fixIndex.PadExactRight(28);
+                commandLine += "-" + fixIndex.PadExactRight(28);
             }
-            this.StartProgram(str);
+            this.StartProgram(commandLine);
         }
 
         #region Login
@@ -327,20 +327,20 @@ namespace ELVAZO.NetworkClient.Controller
                 ScreenStructure screenStructure = e.SessionData.Screens.Last();
                 if (screenStructure is ScreenStructureMenu)
                 {
-                    ScreenStructureMenu menuStructre = screenStructure as ScreenStructureMenu;
+                    ScreenStructureMenu menuStructure = screenStructure as ScreenStructureMenu;
                     e.SessionData.Status = new ScreenStatus();
                     e.SessionData.Status.Text = "Der Menubaum wird geladen...";
                     this.Adapter_ShowStatusEvent(this, new NetworkClientEventArgs(e.SessionData));
 
-                    if (!menuStructre.IsRegistered)
+                    if (!menuStructure.IsRegistered)
                     {
                         ResourceProvider.RegisterInstance(e.SessionData, false);
-                        menuStructre.IsRegistered = true;
+                        menuStructure.IsRegistered = true;
                         try
                         {
-                            ScreenMenuTree menueTree = new ScreenMenuTree();
-                            menueTree.Menufile = ResourceProvider.GetMenuFile(e.SessionData);
-                            menuStructre.Elements.Add(menueTree);
+                            ScreenMenuTree menuTree = new ScreenMenuTree();
+                            menuTree.Menufile = ResourceProvider.GetMenuFile(e.SessionData);
+                            menuStructure.Elements.Add(menuTree);
                         }
                         catch (Exception ex)
                         {

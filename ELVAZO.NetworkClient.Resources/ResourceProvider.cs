@@ -1145,7 +1145,7 @@ namespace ELVAZO.NetworkClient.Resources
       string sTempDir = GetSessionTempDir(session);
       string paramString = item.Program + "-" + item.ProgramMode + "-" + item.Ubidx;
       string checkFileName = GetPathInDirectory(sTempDir, Path.Combine(sTempDir, paramString));
-      string reranFileName = checkFileName + ".diaspgm";
+      string programFileName = checkFileName + ".diaspgm";
 
       // Ungültige Zeichen aus der Beschreibung entfernen
       string safeName = item.Beschreibung;
@@ -1164,13 +1164,13 @@ namespace ELVAZO.NetworkClient.Resources
       string linkFileName = Path.Combine(sTempDir, safeName + ".lnk");
 
       // Befehlsstring schreiben
-      System.IO.File.WriteAllText(reranFileName, paramString);
+      System.IO.File.WriteAllText(programFileName, paramString);
 
       // ShellLink erstellen
       ShellLink elvazoShellLink = new ShellLink();
       elvazoShellLink.ShortCutFile = linkFileName;
       elvazoShellLink.Description = item.Beschreibung;
-      elvazoShellLink.Target = reranFileName;
+      elvazoShellLink.Target = programFileName;
       elvazoShellLink.DisplayMode = ShellLink.LinkDisplayMode.edmNormal;
       if (item.Icon != null && item.Icon.Status == AsyncResourceStatus.LoadedFromServer)
       {

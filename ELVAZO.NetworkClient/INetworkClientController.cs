@@ -16,11 +16,11 @@ namespace ELVAZO.NetworkClient
         INetworkClientView View { get; set; }
         INetworkClientResourceProvider ResourceProvider { get; set; }
         void StartProgram(string commandLine);
-        void StartProgramParm(string pgmName, ProgramStartType startType, byte fstFkt);
+        void StartProgramParm(string pgmName, ProgramStartType startType, byte lstFkt);
         /// <summary>
         /// This overload takes an extra fixIndex string.
         /// </summary>
-        void StartProgramParm(string pgmName, ProgramStartType startType, byte fstFkt, string fixIndex);
+        void StartProgramParm(string pgmName, ProgramStartType startType, byte lstFkt, string fixIndex);
 
         event EventHandler<NetworkClientEventArgs> Closing;
         event EventHandler<NetworkClientEventArgs> LoggedOn;

@@ -18,7 +18,7 @@ namespace ELVAZO.NetworkClient.FileMaker.TargetFileTypes
         public void WriteHeader(System.Collections.Generic.List<HeaderInfo> lstColumnNames)
         {
             string xmlLine;
-            string Format = "SO";
+            string layout = "SO";
             string fieldname;
             // The document type declaration has to come before the root element, so it is written
             // in full before any content.
@@ -62,7 +62,7 @@ namespace ELVAZO.NetworkClient.FileMaker.TargetFileTypes
             }
             _writer.WriteLine("]>");
             _writer.WriteLine("<" + CInpgm + ">");
-            _writer.WriteLine("<LAYOUT>" + Format + "</LAYOUT>");
+            _writer.WriteLine("<LAYOUT>" + layout + "</LAYOUT>");
 
             _writer.WriteLine("<HEADER>");
 
